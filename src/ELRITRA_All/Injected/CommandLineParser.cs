@@ -1,4 +1,4 @@
-using IXVEVO.SupportFramework.Common.Utilities;
+using HP.SupportFramework.Common.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -4,7 +4,7 @@ using Microsoft.Win32;
 using System.Management;
 using System.Reflection;
 using System.Windows.Forms;
-using IXVEVO.SupportFramework.Common.Utilities;
+using HP.SupportFramework.Common.Utilities;
 using System.Security.Permissions;
 
 namespace SolutionsFrameworkService.ELRITRA.Utils
@@ -49,7 +49,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
         {
             // Set Current path
             CommonUtils.ELRITRAProcessFile = Assembly.GetExecutingAssembly().Location;
-            CommonUtils.ELRITRAProcess = CommonUtils.ELRITRAProcessFile.Substring(CommonUtils.ELRITRAProcessFile.LastIndexOf("\\") + 1);
+            CommonUtils.ELRITRAProcess = CommonUtils.ELRITRAProcessFile.Substring(CommonUtils.ELRITRAProcessFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             CommonUtils.ELRITRAPath = CommonUtils.ELRITRAProcessFile.Substring(0, CommonUtils.ELRITRAProcessFile.Length - ELRITRAProcess.Length);
             CommonUtils.ELRITRAProcess = CommonUtils.ELRITRAProcess.Substring(0, CommonUtils.ELRITRAProcess.Length - 4);
 
@@ -104,7 +104,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
 
             if (isInstaller)
             {
-                isHpSigned = IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(fileName);
+                isHpSigned = HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(fileName);
             }
             else
             {
@@ -138,6 +138,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             }
             catch
             {
+                return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
             }
             return false;
         }
@@ -170,13 +171,16 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
 
         public static bool HasMoreDiskSpace(double size)
         {
-            ManagementClass discs = new ManagementClass("Win32_DiskPartition");
-            ManagementObjectCollection moc = discs.GetInstances();
+            ManagementClass discs = null;
+            ManagementObjectCollection moc = null;
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher();
+            ManagementObjectSearcher searcher = null;
             ManagementObjectCollection full = null;
             try
             {
+                discs = new ManagementClass("Win32_DiskPartition");
+                moc = discs.GetInstances();
+                searcher = new ManagementObjectSearcher();
                 string physicalDisc = "";
                 string n = Environment.GetEnvironmentVariable("windir").Substring(0, 1);
 
@@ -209,13 +213,13 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             }
             finally
             {
-                searcher.Dispose();
+                searcher?.Dispose();
                 if (full != null)
                 {
                     full.Dispose();
                 }
-                discs.Dispose();
-                moc.Dispose();
+                discs?.Dispose();
+                moc?.Dispose();
             }
         }
 
@@ -259,7 +263,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                 DebugLog.LogDebugMessage("Start validate IsValidFileFormat: " + fileName, DebugLog.IndentType.None);
             }
 
-            if (!Path.IsPathRooted(fileName) || fileName.StartsWith("\\") || fileName.Contains("..") || fileName.Contains(".\\") || IXVEVO.SupportFramework.Common.Security.JunctionPoint.Exists(fileName))
+            if (!Path.IsPathRooted(fileName) || fileName.StartsWith("\\") || fileName.Contains("..") || fileName.Contains(".\\") || HP.SupportFramework.Common.Security.JunctionPoint.Exists(fileName))
             {
                 if (DebugLog.IsDebug)
                 {

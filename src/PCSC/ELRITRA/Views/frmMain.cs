@@ -260,11 +260,18 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             {
                 // only processes running as the current user may connect
                 PipeSecurity pipeSecurity = new PipeSecurity();
-                using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
+                try
                 {
-                    pipeSecurity.AddAccessRule(new PipeAccessRule(currentIdentity.User,
-                                                                  PipeAccessRights.FullControl,
-                                                                  AccessControlType.Allow));
+                    using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
+                    {
+                        pipeSecurity.AddAccessRule(new PipeAccessRule(currentIdentity.User,
+                                                                      PipeAccessRights.FullControl,
+                                                                      AccessControlType.Allow));
+                    }
+                }
+                catch (Exception)
+                {
+                    pipeSecurity = null; // no ACL where the platform can't build one (Mono)
                 }
                 // PipeOptions.Asynchronous required
                 pipeServer = new NamedPipeServerStream(CommonUtils.ELRITRAPipeName,
@@ -745,7 +752,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
 
                 if ((downloadVMList != null) && (downloadVMList.Count > 0))
                 {
-                    SendMessage(flpDownloads.Handle, 277, (int)7, 0);
+                    try { SendMessage(flpDownloads.Handle, 277, (int)7, 0); } catch (DllNotFoundException) { }
                     foreach (WebDownloaderVM downloaderVM in downloadVMList)
                     {
                         downloaderVM.ProgressBarStatus.Invalidate();

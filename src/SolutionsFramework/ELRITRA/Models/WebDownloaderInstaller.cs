@@ -155,6 +155,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
         public enum InstallStatusType
         {
             Idle,                   // Is idle and hasn't started installing. No installation file has bee downloaded.
+            PendingInstall = Idle,  // Downloaded, not yet installing
             Installing,             // Is currently installing the exe file
             Installed,              // Has successfully installed the exe file
             FileNotFound,           // Installation file is not found. Usually happens when downloading of file is not completed
