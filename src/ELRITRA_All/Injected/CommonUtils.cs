@@ -128,6 +128,22 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             return true;
         }
 
+        /// <summary>
+        /// Opens a file or folder as the desktop does. Mono's shell execute never reaches xdg-open for a
+        /// document or a folder, so there they are handed to xdg-open directly.
+        /// </summary>
+        public static System.Diagnostics.Process StartShell(string fileName)
+        {
+            try
+            {
+                return System.Diagnostics.Process.Start(fileName);
+            }
+            catch (System.ComponentModel.Win32Exception) when (Type.GetType("Mono.Runtime") != null)
+            {
+                return System.Diagnostics.Process.Start("xdg-open", "\"" + fileName.Replace('\\', '/') + "\"");
+            }
+        }
+
         public static bool IsInternetConnected()
         {
             try

@@ -138,8 +138,8 @@ namespace HP.SupportFramework.Common.Utilities
         }
 
         /// <summary>
-        /// The file a process runs: its main module on Windows; on Linux its executable and, for a
-        /// runtime such as mono, the program file named first on its command line.
+        /// The file a process runs: its main module on Windows; on Linux its executable and, when that
+        /// is mono, the program file named first on its command line.
         /// </summary>
         static List<string> GetImagePaths(Process process)
         {
@@ -152,11 +152,15 @@ namespace HP.SupportFramework.Common.Utilities
                     return paths;
                 }
                 string[] args = File.ReadAllText("/proc/" + process.Id + "/cmdline").Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < args.Length && (i == 0 || paths.Count < 2); i++)
+                paths.Add(args[0]);
+                if (Path.GetFileName(args[0]).StartsWith("mono"))
                 {
-                    if (i == 0 || !args[i].StartsWith("-"))
+                    for (int i = 1; i < args.Length && paths.Count < 2; i++)
                     {
-                        paths.Add(args[i]);
+                        if (!args[i].StartsWith("-"))
+                        {
+                            paths.Add(args[i]);
+                        }
                     }
                 }
             }

@@ -1896,7 +1896,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
         {
             if(CommonUtils.IsValidFileFormat(CommonUtils.DownloadsFolder))
             {
-                Process.Start(CommonUtils.DownloadsFolder);
+                CommonUtils.StartShell(CommonUtils.DownloadsFolder);
                 pictureBox1.Focus();
             }
         }

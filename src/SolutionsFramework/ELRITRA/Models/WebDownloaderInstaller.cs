@@ -753,7 +753,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                         InstallStatus = InstallStatusType.Installing;
                         InstallStart = System.DateTime.Now;
 
-                        InstallerProcess = Process.Start(LocalfilePath);
+                        InstallerProcess = CommonUtils.StartShell(LocalfilePath);
 
                         if(IsInstaller)
                         {
