@@ -129,13 +129,27 @@ namespace ELRITRA.Tests
         public static readonly string ServerLog = Environment.GetEnvironmentVariable("STUB_LOG");
         public static readonly string OpenLog = Environment.GetEnvironmentVariable("XDG_OPEN_LOG");
 
+        /// <summary>
+        /// Closes the window as its close box does. The pipe is closed first, as FormClosing closes it: its wait
+        /// callback, racing FormClosing, could listen again for the closed window, which in the test host (unlike
+        /// the program, whose process ends) would keep the pipe's name from the next window.
+        /// </summary>
+        public void Close()
+        {
+            FieldInfo pipe = typeof(frmMain).GetField("pipeServer", BindingFlags.NonPublic | BindingFlags.Instance);
+            var server = (System.IO.Pipes.NamedPipeServerStream)pipe.GetValue(Form);
+            pipe.SetValue(Form, null);
+            server?.Dispose();
+            Form.Close();
+        }
+
         public void Dispose()
         {
             try { self.Kill(); } catch (InvalidOperationException) { }
-            if (Form.Visible)
+            if (!Form.IsDisposed && Form.IsHandleCreated)
             {
                 Form.IsFormCloseNow = true;
-                Form.Close();
+                Close();
                 WaitFor(() => Form.IsDisposed, 10);
             }
         }

@@ -20,6 +20,9 @@ namespace ELRITRA.Tests
         static void WaitForStatus(App app, WebDownloaderVM row, params Status[] states) =>
             Assert.True(App.WaitFor(() => states.Contains(row.Downloader.DownloadStatus)), "status " + row.Downloader.DownloadStatus);
 
+        static void WaitForInstallNow(WebDownloaderVM row) =>
+            Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("Button_InstallNow") && row.ActionButton.Enabled), "no Install now");
+
         [Fact]
         public void Link_RecordsEntry_AndShowsRowWithTranslatedTexts()
         {
@@ -42,13 +45,158 @@ namespace ELRITRA.Tests
             {
                 var row = app.Rows[0];
                 WaitForStatus(app, row, Status.Downloaded);
+                WaitForInstallNow(row);
                 long size = new FileInfo(Path.Combine(App.Files, "sp12345.exe")).Length;
                 Assert.Equal((ulong)size, row.Downloader.DownloadSize);
-                Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("Button_InstallNow") && row.ActionButton.Enabled));
                 Assert.Equal(Text("ProgressStatus_Downloaded") + " 5.1 KB", row.ProgressTextLabel.Text);
                 var entry = App.Data.SelectSingleNode("//ELRITRAFile");
                 Assert.Equal("6", entry["DownloadStatus"].InnerText);
                 Assert.Equal(size.ToString(), entry["DownloadSize"].InnerText);
+            }
+        }
+
+        [Theory]
+        [InlineData("elritra://remotefile=http://ftp.vendor.example/pub/sp12345.exe&filetitle=Plain", "DIA_Prot")]
+        [InlineData("elritra://remotefile=https://ftp.other.example/pub/sp12345.exe&filetitle=Foreign", "DIA_Domain")]
+        [InlineData("elritra://remotefile=https://ftp.vendor.example/pub/tool.xyz&filetitle=Unlisted", "DIA_UnsExt")]
+        public void RefusedLink_EndsFailed_WithItsErrorCode(string link, string errorCode)
+        {
+            using (var app = new App(link + "&lc=en&cc=us"))
+            {
+                var row = app.Rows[0];
+                WaitForStatus(app, row, Status.Failed);
+                Assert.Equal(errorCode, row.Downloader.ErrorCode);
+                Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("Button_Retry")));
+                Assert.Equal(Text("ProgressStatus_DownloadFailed"), row.ProgressTextLabel.Text);
+            }
+        }
+
+        [Fact]
+        public void Cancel_EndsCancelled_AndRetryDownloads()
+        {
+            using (var app = new App(App.Link("data.zip", "Data", "").Replace("/pub/", "/slow/pub/")))
+            {
+                var row = app.Rows[0];
+                Assert.True(App.WaitFor(() => row.Downloader.BytesTransferred > 0), "no progress");
+                Assert.Equal(Text("Button_CancelDownload"), row.ActionButton.Text);
+                app.Click(row.ActionButton);
+                Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("Button_Retry")));
+                Assert.Equal(Text("ProgressStatus_Cancelled"), row.ProgressTextLabel.Text);
+                Assert.Equal(Status.Cancelled, row.Downloader.DownloadStatus);
+                app.Click(row.ActionButton);
+                WaitForStatus(app, row, Status.Downloaded);
+                Assert.Equal(ReDownload, App.Data.SelectSingleNode("//AttemptType").InnerText);
+            }
+        }
+
+        static readonly string ReDownload = ((int)WebDownloaderVM.AttemptType.ReDownload).ToString();
+
+        [Fact]
+        public void SeveralFiles_WithHost_GiveRowEach_AndInstallAllInstallsEach()
+        {
+            using (var app = new App("elritra://p=/pub/sp12345.exe|Driver A&p=/pub/sp12346.exe|Driver B&h=ftp.vendor.example&lc=en&cc=us"))
+            {
+                Assert.True(App.WaitFor(() => app.Rows.Count == 2));
+                Assert.Equal("https://ftp.vendor.example/pub/sp12346.exe", app.Rows[1].Downloader.RemoteFileUrl);
+                var installAll = app.Field<HPButton>("btnInstallAll");
+                Assert.True(App.WaitFor(() => installAll.Enabled), "Install All stays off");
+                app.Click(installAll);
+                Assert.All(app.Rows, row => Assert.Equal(Install.Installed, row.Downloader.InstallStatus));
+                Assert.All(App.Data.SelectNodes("//MainExitCode").Cast<System.Xml.XmlNode>(), code => Assert.Equal("42", code.InnerText));
+            }
+        }
+
+        [Fact]
+        public void SignedInstaller_Installs_AndItsExitCodeIsSaved()
+        {
+            using (var app = new App(App.Link("sp12345.exe", "Audio Driver")))
+            {
+                var row = app.Rows[0];
+                WaitForInstallNow(row);
+                app.Click(row.ActionButton);
+                Assert.Equal(Install.Installed, row.Downloader.InstallStatus);
+                Assert.Equal(Text("Button_Reinstall"), row.ActionButton.Text);
+                var entry = App.Data.SelectSingleNode("//ELRITRAFile");
+                Assert.Equal("42", entry["MainExitCode"].InnerText);
+                Assert.Equal("2", entry["InstallStatus"].InnerText);
+            }
+        }
+
+        [Fact]
+        public void InstallerChangedAfterDownload_IsRefused()
+        {
+            using (var app = new App(App.Link("sp12345.exe", "Audio Driver")))
+            {
+                var row = app.Rows[0];
+                WaitForInstallNow(row);
+                File.Copy(Path.Combine(App.Files, "sp99999.exe"), row.Downloader.LocalfilePath, true);
+                app.Click(row.ActionButton);
+                Assert.Equal(Install.InvalidSignature, row.Downloader.InstallStatus);
+                Assert.False(File.Exists(row.Downloader.LocalfilePath));
+            }
+        }
+
+        [Fact]
+        public void Document_OpensOnTheDesktop()
+        {
+            using (var app = new App(App.Link("manual.pdf", "Manual")))
+            {
+                var row = app.Rows[0];
+                WaitForStatus(app, row, Status.Downloaded);
+                Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("SysTrayMenu_Open") && row.ActionButton.IsLinkButton));
+                long mark = App.Mark(App.OpenLog);
+                app.Click(row.ActionButton);
+                Assert.Equal(Install.Installed, row.Downloader.InstallStatus);
+                Assert.True(App.WaitFor(() => App.Since(App.OpenLog, mark).Contains("Manual - manual.pdf")));
+            }
+        }
+
+        [Fact]
+        public void FileInDownloadsFolder_IsAlreadyDownloaded()
+        {
+            long mark = App.Mark(App.ServerLog);
+            using (var app = new App(App.Link("sp12345.exe", "Audio Driver"), () =>
+            {
+                Directory.CreateDirectory(CommonUtils.DownloadsFolder);
+                File.Copy(Path.Combine(App.Files, "sp12345.exe"), CommonUtils.DownloadsFolder + "\\Audio Driver - sp12345.exe");
+            }))
+            {
+                WaitForStatus(app, app.Rows[0], Status.AlreadyDownloaded);
+                Assert.DoesNotContain("GET /pub/sp12345.exe", App.Since(App.ServerLog, mark));
+            }
+        }
+
+        [Fact]
+        public void SecondStart_HandsItsLinkToTheFirstWindow()
+        {
+            using (var app = new App(App.Link("notes.txt", "Release Notes")))
+            {
+                var second = App.Run(App.Link("manual.pdf", "Manual"));
+                Assert.True(second.WaitForExit(30000));
+                Assert.True(App.WaitFor(() => app.Rows.Count == 2), "no second row");
+                WaitForStatus(app, app.Rows[1], Status.Downloaded);
+                Assert.Equal(2, App.Data.SelectNodes("//ELRITRAFile").Count);
+            }
+        }
+
+        [Fact]
+        public void Register_ThenUnregister_AddAndRemoveBothProtocols()
+        {
+            Assert.True(App.Run("/Register").WaitForExit(30000));
+            foreach (string protocol in new[] { "ELRITRA", "ELRITRA2" })
+            {
+                using (var command = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + protocol + "\\shell\\open\\command"))
+                {
+                    Assert.Equal("\"" + App.Exe + "\" \"%1\"", command.GetValue(string.Empty));
+                }
+            }
+            Assert.True(App.Run("/Unregister").WaitForExit(30000));
+            foreach (string protocol in new[] { "ELRITRA", "ELRITRA2" })
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Classes\\" + protocol))
+                {
+                    Assert.Null(key);
+                }
             }
         }
     }

@@ -105,6 +105,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                     DebugLog.LogDebugMessage("First instance exists, so writing to pipe", DebugLog.IndentType.None);
                 }
                 WriteToELRITRAPipe(args, 5000);
+                ReportSent = true; // the running window owns the session and its data file
             }
             else
             {

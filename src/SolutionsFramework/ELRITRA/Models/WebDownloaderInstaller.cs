@@ -527,7 +527,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
             DownloadTime = (ulong)(System.DateTime.Now - DownloadStart).TotalSeconds;
             if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Total time taken for " + FileTitle + " is: " + DownloadTime.ToString());
 
-            if (!isValidLocalFile())
+            if (DownloadStatus != DownloadStatusType.Cancelled && !isValidLocalFile())
                 DownloadStatus = DownloadStatusType.Failed;
 
             switch (DownloadStatus)
