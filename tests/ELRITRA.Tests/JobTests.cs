@@ -4,6 +4,7 @@ using SolutionsFrameworkService.ELRITRA.Controls;
 using SolutionsFrameworkService.ELRITRA.Models;
 using SolutionsFrameworkService.ELRITRA.Utils;
 using SolutionsFrameworkService.ELRITRA.ViewModels;
+using SolutionsFrameworkService.ELRITRA.Views;
 using Xunit;
 using Status = SolutionsFrameworkService.ELRITRA.Models.WebDownloaderInstaller.DownloadStatusType;
 using Install = SolutionsFrameworkService.ELRITRA.Models.WebDownloaderInstaller.InstallStatusType;
@@ -20,8 +21,10 @@ namespace ELRITRA.Tests
         static void WaitForStatus(App app, WebDownloaderVM row, params Status[] states) =>
             Assert.True(App.WaitFor(() => states.Contains(row.Downloader.DownloadStatus)), "status " + row.Downloader.DownloadStatus);
 
-        static void WaitForInstallNow(WebDownloaderVM row) =>
-            Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("Button_InstallNow") && row.ActionButton.Enabled), "no Install now");
+        static void WaitForInstallNow(WebDownloaderVM row) => WaitForButton(row, "Button_InstallNow");
+
+        static void WaitForButton(WebDownloaderVM row, string key) =>
+            Assert.True(App.WaitFor(() => row.ActionButton.Text == Text(key) && row.ActionButton.Enabled), "no " + key + " but " + row.ActionButton.Text);
 
         [Fact]
         public void Link_RecordsEntry_AndShowsRowWithTranslatedTexts()
@@ -142,8 +145,8 @@ namespace ELRITRA.Tests
             using (var app = new App(App.Link("manual.pdf", "Manual")))
             {
                 var row = app.Rows[0];
-                WaitForStatus(app, row, Status.Downloaded);
-                Assert.True(App.WaitFor(() => row.ActionButton.Text == Text("SysTrayMenu_Open") && row.ActionButton.IsLinkButton));
+                WaitForButton(row, "SysTrayMenu_Open");
+                Assert.True(row.ActionButton.IsLinkButton);
                 long mark = App.Mark(App.OpenLog);
                 app.Click(row.ActionButton);
                 Assert.Equal(Install.Installed, row.Downloader.InstallStatus);
@@ -197,6 +200,178 @@ namespace ELRITRA.Tests
                 {
                     Assert.Null(key);
                 }
+            }
+        }
+
+        [Theory]
+        [InlineData(Status.Downloading, Install.Idle, true)]
+        [InlineData(Status.Downloaded, Install.PendingInstall, true)]
+        [InlineData(Status.Downloaded, Install.Installed, false)]
+        [InlineData(Status.Downloaded, Install.Installing, false)]
+        public void Restart_StaysForPendingWork_QuitsOtherwise(Status download, Install install, bool stays)
+        {
+            App.Reset();
+            Directory.CreateDirectory(CommonUtils.AppDataFolder);
+            File.WriteAllText(CommonUtils.ELRITRADataXmlFile, "<ELRITRAData><Properties><SessionID>s</SessionID><Language>en</Language><Country>us</Country></Properties>" +
+                "<ELRITRAFiles><ELRITRAFile><CallingProcess /><LaunchPoint /><DownloadUrl>https://ftp.vendor.example/pub/sp12345.exe</DownloadUrl><FileTitle>Audio Driver</FileTitle>" +
+                "<DownloadStatus>" + (int)download + "</DownloadStatus><InstallStatus>" + (int)install + "</InstallStatus></ELRITRAFile></ELRITRAFiles></ELRITRAData>");
+            var process = App.Run("/Restart");
+            try
+            {
+                Assert.Equal(stays, !process.WaitForExit(8000));
+                Assert.Equal(stays, File.Exists(CommonUtils.ELRITRADataXmlFile));
+                if (!stays)
+                {
+                    Assert.Equal("2", App.Load(CommonUtils.HistoryXmlFile).SelectSingleNode("//ELRITRAFile/InstallStatus").InnerText);
+                }
+            }
+            finally
+            {
+                if (!process.HasExited) process.Kill();
+            }
+        }
+
+        [Fact]
+        public void Closing_WhenDone_WritesHistory_AndRemovesTheDataFile()
+        {
+            using (var app = new App(App.Link("sp12345.exe", "Audio Driver")))
+            {
+                WaitForInstallNow(app.Rows[0]);
+                app.Click(app.Rows[0].ActionButton);
+                app.Close();
+                Assert.True(App.WaitFor(() => app.Form.IsDisposed));
+                Assert.False(File.Exists(CommonUtils.ELRITRADataXmlFile));
+                var session = App.Load(CommonUtils.HistoryXmlFile).SelectSingleNode("/ELRITRAHistory/ELRITRASessions/ELRITRAData");
+                Assert.Equal("https://ftp.vendor.example/pub/sp12345.exe", session.SelectSingleNode("ELRITRAFiles/ELRITRAFile/DownloadUrl").InnerText);
+            }
+        }
+
+        [Fact]
+        public void Closing_WhileDownloading_AsksFirst()
+        {
+            using (var app = new App(App.Link("data.zip", "Data", "").Replace("/pub/", "/slow/pub/")))
+            {
+                var row = app.Rows[0];
+                Assert.True(App.WaitFor(() => row.Downloader.BytesTransferred > 0), "no progress");
+                string answer = null;
+                using (App.Answer<ExitPrompt>(prompt => App.Press(prompt, answer)))
+                {
+                    answer = "btnCancel";
+                    app.Close();
+                    Assert.True(app.Form.Visible);
+                    answer = "btnBackground";
+                    app.Close();
+                    Assert.False(app.Form.Visible);
+                    Assert.False(app.Form.IsDisposed);
+                    Assert.Equal(Status.Downloading, row.Downloader.DownloadStatus);
+                    answer = "btnExit";
+                    app.Close();
+                    Assert.True(App.WaitFor(() => app.Form.IsDisposed));
+                    Assert.Equal(Status.Cancelled, row.Downloader.DownloadStatus);
+                }
+            }
+        }
+
+        [Fact]
+        public void Feedback_IsSaved_AndReported()
+        {
+            using (var app = new App(App.Link("sp12345.exe", "Audio Driver")))
+            using (App.Answer<frmFeedback>(feedback =>
+            {
+                feedback.optNo.Checked = true;
+                feedback.txtComments.Text = "too slow";
+                App.Press(feedback, "btnSubmit");
+            }))
+            {
+                WaitForInstallNow(app.Rows[0]);
+                app.Click(app.Rows[0].ActionButton);
+                Assert.True(App.WaitFor(() => app.Field<System.Windows.Forms.Button>("lnkFeedback").Visible));
+                app.Click(app.Field<System.Windows.Forms.Button>("lnkFeedback"));
+                var properties = App.Data.SelectSingleNode("//Properties");
+                Assert.Equal("1", properties["FeedbackResponse"].InnerText);
+                Assert.Equal("too slow", properties["FeedbackComment"].InnerText);
+                long mark = App.Mark(App.ServerLog);
+                app.Close();
+                Assert.True(App.WaitFor(() => App.Since(App.ServerLog, mark).Contains("report=session&downloads=1&feedback=1&comment=too+slow")));
+            }
+        }
+
+        [Fact]
+        public void TrayTip_CountsTheStates_AndInstallAllNeedsTwoDownloads()
+        {
+            using (var app = new App("elritra://p=https://ftp.vendor.example/pub/sp12345.exe|Driver&p=https://ftp.other.example/pub/x.exe|Foreign&lc=en&cc=us"))
+            {
+                Assert.True(App.WaitFor(() => (string)app.Form.ntiSysTray.Tag == "1 downloaded\r\n1 failed"), "tip: " + app.Form.ntiSysTray.Tag);
+                var installAll = app.Field<HPButton>("btnInstallAll");
+                Assert.True(installAll.Visible);
+                Assert.False(installAll.Enabled);
+            }
+        }
+
+        [Fact]
+        public void DownloadsFolderLink_OpensTheFolder()
+        {
+            using (var app = new App(App.Link("notes.txt", "Release Notes")))
+            {
+                WaitForButton(app.Rows[0], "SysTrayMenu_Open");
+                long mark = App.Mark(App.OpenLog);
+                app.Click(app.Field<System.Windows.Forms.Button>("lnkDownloads"));
+                Assert.True(App.WaitFor(() => App.Since(App.OpenLog, mark).Contains(CommonUtils.DownloadsFolder.Replace('\\', '/'))));
+            }
+        }
+
+        [Theory]
+        [InlineData("1", true)]
+        [InlineData("0", false)]
+        public void Reports_ReachTheServer_OnlyWhenOptedIn(string optin, bool reported)
+        {
+            long mark = App.Mark(App.ServerLog);
+            using (var app = new App(App.Link("notes.txt", "Release Notes", "&optin=" + optin)))
+            using (App.Answer<frmFeedback>(feedback => App.Press(feedback, "btnSubmit")))
+            {
+                WaitForButton(app.Rows[0], "SysTrayMenu_Open");
+                app.Close();
+                Assert.True(App.WaitFor(() => app.Form.IsDisposed));
+                string log = App.Since(App.ServerLog, mark);
+                Assert.Contains("HEAD /pub/notes.txt?jobId=", log);
+                Assert.Contains("&status=200&source=ELRITRA", log);
+                Assert.Equal(reported, log.Contains("report=attempt&attempt=0&url=https%3a%2f%2fftp.vendor.example%2fpub%2fnotes.txt&title=Release+Notes"));
+                Assert.Equal(reported, log.Contains("report=session&downloads=1"));
+            }
+        }
+
+        [Fact]
+        public void ArabicLink_MirrorsTheWindow_WithEnglishFallbackTexts()
+        {
+            using (var app = new App(App.Link("notes.txt", "Release Notes").Replace("lc=en&cc=us", "lc=ar&cc=sa")))
+            {
+                Assert.Equal(System.Windows.Forms.RightToLeft.Yes, app.Form.RightToLeft);
+                Assert.True(app.Form.RightToLeftLayout);
+                Assert.Equal("Contoso Download and Install Assistant", app.Form.Text);
+            }
+        }
+
+        [Fact]
+        public void DebugLog_Writes_OnlyWhenSwitchedOn()
+        {
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\IXVEVO\\ELRITRATest"))
+            {
+                string log = Path.Combine(Path.GetTempPath(), "ELRITRATest.log");
+                File.Delete(log);
+                key.SetValue("Debug", 0);
+                HP.SupportFramework.Common.Utilities.DebugLog.Init("ELRITRATest", false, false);
+                HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("off");
+                Assert.False(File.Exists(log));
+                key.SetValue("Debug", 1);
+                HP.SupportFramework.Common.Utilities.DebugLog.Init("ELRITRATest", false, false);
+                HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("begin", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+                HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("inside");
+                HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("end", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+                string[] lines = File.ReadAllLines(log);
+                Assert.Equal(3, lines.Length);
+                Assert.Equal(lines[0].IndexOf("begin") + 2, lines[1].IndexOf("inside"));
+                Assert.Equal(lines[0].IndexOf("begin"), lines[2].IndexOf("end"));
+                HP.SupportFramework.Common.Utilities.DebugLog.Init("ELRITRA", false, false);
             }
         }
     }
