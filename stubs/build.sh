@@ -18,7 +18,7 @@ certificate() { # name subject extensions [self]
 
 if [ ! -f ca.pem ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 3650 \
-        -subj "/O=IXVEVO Stub CA/CN=IXVEVO Stub Root CA" 2>/dev/null
+        -subj "/O=IXVEVO Stub CA/CN=IXVEVO Stub Root CA $(date +%s%N)" 2>/dev/null  # a name of its own: Mono finds issuers by name
     hosts="subjectAltName=DNS:*.vendor.example,DNS:*.vendorcorp.example,DNS:*.vendorcloud.example"
     certificate server "/C=US/O=IXVEVO/CN=*.vendor.example" "$hosts
 extendedKeyUsage=serverAuth"
