@@ -119,6 +119,7 @@ namespace ELRITRA.Tests
 
         public static string Since(string log, long mark)
         {
+            if (!File.Exists(log)) return string.Empty;
             using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Seek(mark, SeekOrigin.Begin);
