@@ -4,7 +4,7 @@
 # xdg-open on PATH, and a TMPDIR under LocalApplicationData, as Windows' %TEMP% is.
 STUBS="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 bash "$STUBS/build.sh" || return 1
-export STUB_PORT="${STUB_PORT:-18443}"
+export STUB_PORT="${STUB_PORT:-$((18000 + $(echo "$STUBS" | cksum | cut -d" " -f1) % 1000))}"  # a port of its own per checkout
 export STUB_LOG="$STUBS/out/server.log"
 export STUB_FILES="$STUBS/out/files"
 export STUB_CA_FILE="$STUBS/out/ca.pem"
