@@ -127,6 +127,28 @@ namespace ELRITRA.Tests
             }
         }
 
+        /// <summary>
+        /// Sets the program's RunOnce value as BootStrapper does, written out at once for the next process.
+        /// </summary>
+        public static void SetRunOnce()
+        {
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce"))
+            {
+                key.SetValue("ELRITRA", "\"" + Exe + "\" /Restart");
+                key.Flush();
+            }
+        }
+
+        /// <summary>
+        /// Whether the program's RunOnce value is in the registry's file. Mono keeps each process's registry in
+        /// memory (a change made by another process isn't seen) and writes a change out seconds later or at exit.
+        /// </summary>
+        public static bool HasRunOnce()
+        {
+            string file = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/runonce/values.xml");
+            return File.Exists(file) && File.ReadAllText(file).Contains("name=\"ELRITRA\"");
+        }
+
         public static readonly string ServerLog = Environment.GetEnvironmentVariable("STUB_LOG");
         public static readonly string OpenLog = Environment.GetEnvironmentVariable("XDG_OPEN_LOG");
 

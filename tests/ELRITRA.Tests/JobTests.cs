@@ -174,8 +174,10 @@ namespace ELRITRA.Tests
         {
             using (var app = new App(App.Link("notes.txt", "Release Notes")))
             {
+                App.SetRunOnce(); // the window's value, written out now for the second process
                 var second = App.Run(App.Link("manual.pdf", "Manual"));
                 Assert.True(second.WaitForExit(30000));
+                Assert.True(App.HasRunOnce(), "the second start removed the window's RunOnce value");
                 Assert.True(App.WaitFor(() => app.Rows.Count == 2), "no second row");
                 WaitForStatus(app, app.Rows[1], Status.Downloaded);
                 Assert.Equal(2, App.Data.SelectNodes("//ELRITRAFile").Count);

@@ -74,6 +74,21 @@ namespace ELRITRA.Tests
             Assert.False(Parse(App.Exe, argument, "more").IsRestartFromRunOnce);
         }
 
+        [Theory]
+        [InlineData("/Register")]
+        [InlineData("/Unregister")]
+        public void Registering_LeavesTheSessionsDataFile_AndRunOnce(string argument)
+        {
+            App.Reset();
+            Directory.CreateDirectory(CommonUtils.AppDataFolder);
+            File.WriteAllText(CommonUtils.ELRITRADataXmlFile, "<ELRITRAData><Properties /><ELRITRAFiles /></ELRITRAData>");
+            App.SetRunOnce();
+            Assert.True(App.Run(argument).WaitForExit(30000));
+            Assert.True(File.Exists(CommonUtils.ELRITRADataXmlFile));
+            Assert.False(File.Exists(CommonUtils.HistoryXmlFile));
+            Assert.True(App.HasRunOnce());
+        }
+
         static WebDownloaderInstaller Download(string url)
         {
             App.Reset();

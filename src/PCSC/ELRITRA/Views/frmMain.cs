@@ -84,6 +84,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             {
                 CustomProtocol.RegisterUrlProtocol(CommonUtils.ELRITRAProcess, CommonUtils.ELRITRAProcessFile);
                 CustomProtocol.RegisterUrlProtocol(CommonUtils.ELRITRAProcess + "2", CommonUtils.ELRITRAProcessFile);
+                ReportSent = true; // registering leaves the session's data file alone
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage(CustomProtocol.DebugLog, DebugLog.IndentType.None);
@@ -93,6 +94,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             {
                 CustomProtocol.UnregisterUrlProtocol(CommonUtils.ELRITRAProcess, CommonUtils.ELRITRAProcessFile);
                 CustomProtocol.UnregisterUrlProtocol(CommonUtils.ELRITRAProcess + "2", CommonUtils.ELRITRAProcessFile);
+                ReportSent = true;
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage(CustomProtocol.DebugLog, DebugLog.IndentType.None);
@@ -1455,7 +1457,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                     try
                     {
                         var key = Registry.CurrentUser.OpenSubKey(runOnceKey, true);
-                        if(key != null) key.DeleteValue(Application.ProductName, false);
+                        if(key != null && !ReportSent) key.DeleteValue(Application.ProductName, false); // only the session's own window
                     }
                     catch
                     {
