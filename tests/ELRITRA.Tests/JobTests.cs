@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using SolutionsFrameworkService.ELRITRA.Controls;
 using SolutionsFrameworkService.ELRITRA.Models;
 using SolutionsFrameworkService.ELRITRA.Utils;
@@ -299,11 +300,13 @@ namespace ELRITRA.Tests
         }
 
         [Fact]
-        public void TrayTip_CountsTheStates_AndInstallAllNeedsTwoDownloads()
+        public void TrayIcon_CountsTheStates_TakesARightClick_AndInstallAllNeedsTwoDownloads()
         {
             using (var app = new App("elritra://p=https://ftp.vendor.example/pub/sp12345.exe|Driver&p=https://ftp.other.example/pub/x.exe|Foreign&lc=en&cc=us"))
             {
                 Assert.True(App.WaitFor(() => (string)app.Form.ntiSysTray.Tag == "1 downloaded\r\n1 failed"), "tip: " + app.Form.ntiSysTray.Tag);
+                typeof(System.Windows.Forms.NotifyIcon).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(app.Form.ntiSysTray, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Right, 1, 0, 0, 0) });
                 var installAll = app.Field<HPButton>("btnInstallAll");
                 Assert.True(installAll.Visible);
                 Assert.False(installAll.Enabled);

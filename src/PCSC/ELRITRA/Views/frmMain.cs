@@ -1399,7 +1399,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             Type t = typeof(NotifyIcon);
             BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
             t.GetField("text", hidden).SetValue(ni, text);
-            if ((bool)t.GetField("added", hidden).GetValue(ni))
+            if ((bool?)t.GetField("added", hidden)?.GetValue(ni) == true) // Mono has no such field
                 t.GetMethod("UpdateIcon", hidden).Invoke(ni, new object[] { true });
         }
         /// <summary>
@@ -1872,8 +1872,8 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             if (e.Button == MouseButtons.Right)
             {
                 typeof(NotifyIcon).GetMethod("ShowContextMenu",
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).
-                  Invoke(ntiSysTray, null);
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.
+                  Invoke(ntiSysTray, null); // Mono's NotifyIcon opens its menu by itself
             }
             else
             {
