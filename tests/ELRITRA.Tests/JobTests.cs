@@ -102,6 +102,10 @@ namespace ELRITRA.Tests
             {
                 Assert.True(App.WaitFor(() => app.Rows.Count == 2));
                 Assert.Equal("https://ftp.vendor.example/pub/sp12346.exe", app.Rows[1].Downloader.RemoteFileUrl);
+                var second = app.Rows[1].ActionButton.Parent;
+                Assert.InRange(second.Bottom, second.Height, app.Field<System.Windows.Forms.FlowLayoutPanel>("flpDownloads").ClientSize.Height);
+                var header = app.Field<System.Windows.Forms.Label>("lblOverallStatus");
+                Assert.InRange(header.GetPreferredSize(new System.Drawing.Size(header.Width, 0)).Height, 1, header.Height);
                 var installAll = app.Field<HPButton>("btnInstallAll");
                 Assert.True(App.WaitFor(() => installAll.Enabled), "Install All stays off");
                 app.Click(installAll);

@@ -182,7 +182,6 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             // lblOverallStatus
             // 
             this.lblOverallStatus.AutoSize = true;
-            this.lblOverallStatus.Dock = System.Windows.Forms.DockStyle.Fill;
             this.lblOverallStatus.Font = new System.Drawing.Font("HP Simplified", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.lblOverallStatus.Location = new System.Drawing.Point(10, 0);
             this.lblOverallStatus.Margin = new System.Windows.Forms.Padding(10, 0, 0, 0);
@@ -220,7 +219,6 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             // flpDownloads
             // 
             this.flpDownloads.AutoScroll = true;
-            this.flpDownloads.AutoSize = true;
             this.flpDownloads.Controls.Add(this.tblDownload);
             this.flpDownloads.Dock = System.Windows.Forms.DockStyle.Fill;
             this.flpDownloads.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
@@ -243,12 +241,12 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             this.tblDownload.Controls.Add(this.pbrStatus, 0, 1);
             this.tblDownload.Controls.Add(this.btnAction, 1, 1);
             this.tblDownload.Controls.Add(this.flpStatus, 0, 0);
-            this.tblDownload.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tblDownload.Dock = System.Windows.Forms.DockStyle.Top;
             this.tblDownload.Location = new System.Drawing.Point(10, 0);
             this.tblDownload.Margin = new System.Windows.Forms.Padding(10, 0, 20, 10);
             this.tblDownload.Name = "tblDownload";
             this.tblDownload.RowCount = 2;
-            this.tblDownload.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100F));
+            this.tblDownload.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.tblDownload.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.tblDownload.Size = new System.Drawing.Size(554, 53);
             this.tblDownload.TabIndex = 19;
