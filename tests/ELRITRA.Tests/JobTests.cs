@@ -260,6 +260,8 @@ namespace ELRITRA.Tests
             {
                 var row = app.Rows[0];
                 Assert.True(App.WaitFor(() => row.Downloader.BytesTransferred > 0), "no progress");
+                bool iconDisposed = false;
+                app.Form.ntiSysTray.Disposed += (sender, e) => iconDisposed = true;
                 string answer = null;
                 using (App.Answer<ExitPrompt>(prompt => App.Press(prompt, answer)))
                 {
@@ -275,6 +277,7 @@ namespace ELRITRA.Tests
                     app.Close();
                     Assert.True(App.WaitFor(() => app.Form.IsDisposed));
                     Assert.Equal(Status.Cancelled, row.Downloader.DownloadStatus);
+                    Assert.True(iconDisposed, "the tray icon outlives the window");
                 }
             }
         }

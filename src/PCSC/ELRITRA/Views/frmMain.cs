@@ -2072,6 +2072,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             if (disposing && (components != null))
             {
                 components.Dispose();
+                ntiSysTray.Dispose();
             }
             base.Dispose(disposing);
             if (pipeServer != null) pipeServer.Close(); pipeServer = null;
