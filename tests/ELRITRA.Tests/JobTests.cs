@@ -98,18 +98,19 @@ namespace ELRITRA.Tests
         [Fact]
         public void SeveralFiles_WithHost_GiveRowEach_AndInstallAllInstallsEach()
         {
-            using (var app = new App("elritra://p=/pub/sp12345.exe|Driver A&p=/pub/sp12346.exe|Driver B&h=ftp.vendor.example&lc=en&cc=us"))
+            using (var app = new App("elritra://p=/pub/sp12345.exe|Driver A&p=/pub/sp12346.exe|Driver B&p=/pub/notes.txt|Notes&h=ftp.vendor.example&lc=en&cc=us"))
             {
-                Assert.True(App.WaitFor(() => app.Rows.Count == 2));
+                Assert.True(App.WaitFor(() => app.Rows.Count == 3));
                 Assert.Equal("https://ftp.vendor.example/pub/sp12346.exe", app.Rows[1].Downloader.RemoteFileUrl);
-                var second = app.Rows[1].ActionButton.Parent;
-                Assert.InRange(second.Bottom, second.Height, app.Field<System.Windows.Forms.FlowLayoutPanel>("flpDownloads").ClientSize.Height);
                 var header = app.Field<System.Windows.Forms.Label>("lblOverallStatus");
                 Assert.InRange(header.GetPreferredSize(new System.Drawing.Size(header.Width, 0)).Height, 1, header.Height);
                 var installAll = app.Field<HPButton>("btnInstallAll");
                 Assert.True(App.WaitFor(() => installAll.Enabled), "Install All stays off");
+                var list = app.Field<System.Windows.Forms.FlowLayoutPanel>("flpDownloads");
+                Assert.All(app.Rows, row => Assert.InRange(row.ActionButton.Parent.Bottom, row.ActionButton.Parent.Height, list.ClientSize.Height));
                 app.Click(installAll);
-                Assert.All(app.Rows, row => Assert.Equal(Install.Installed, row.Downloader.InstallStatus));
+                Assert.All(app.Rows.Take(2), row => Assert.Equal(Install.Installed, row.Downloader.InstallStatus));
+                Assert.All(app.Rows, row => Assert.InRange(row.ActionButton.Parent.Left + row.ActionButton.Right, row.ActionButton.Width, list.ClientSize.Width));
                 Assert.All(App.Data.SelectNodes("//MainExitCode").Cast<System.Xml.XmlNode>(), code => Assert.Equal("42", code.InnerText));
             }
         }

@@ -832,7 +832,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                 }
                 else
                 {
-                    var flpHeight = tblDownload.Height;
+                    var flpHeight = tblDownload.Height + tblDownload.Margin.Vertical;
                     if (DebugLog.IsDebug)
                     {
                         DebugLog.LogDebugMessage("Window height: " + Height.ToString(), DebugLog.IndentType.None);
@@ -916,7 +916,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                     {
                         Dock = DockStyle.Fill,
                         ColumnCount = 2,
-                        AutoSize = true,
+                        Size = this.flpStatus.Size,
                         AutoSizeMode = this.flpStatus.AutoSizeMode,
                         Anchor = this.flpStatus.Anchor,
                         Margin = this.flpStatus.Margin,
