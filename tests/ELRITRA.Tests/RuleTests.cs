@@ -34,6 +34,10 @@ namespace ELRITRA.Tests
             Assert.True(parser.CheckOnly);
             Assert.Equal("browser", parser.Caller);
             Assert.Null(Parse(App.Exe, "elritra://remotefile=https://ftp.vendor.example/pub/sp12345.exe").RemoteFiles);
+            // a value's encoded '&' or '+' is its own, and an empty parameter loses none after it
+            parser = Parse(App.Exe, "elritra://remotefile=https%3A%2F%2Fftp.vendor.example%2Fpub%2Fsp12345.exe&&filetitle=R%26D%20C%2B%2B&lc=de&");
+            Assert.Equal("R&D C++", Assert.Single(parser.RemoteFiles).FileTitle);
+            Assert.Equal("de", parser.LC);
         }
 
         [Fact]
@@ -152,6 +156,7 @@ namespace ELRITRA.Tests
         [InlineData("ar", "sa", "ar", true)]
         [InlineData("he", "il", "he", true)]
         [InlineData("fr", "fr", "fr", false)]
+        [InlineData("ar", "", "ar", true)]
         [InlineData("e1", "us", "en", false)]
         public void Locale_FallsBackToEnglish_AndMirrorsForArabicAndHebrew(string lc, string cc, string language, bool rtl)
         {

@@ -86,9 +86,6 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
 
                     if (inputParameters.StartsWith(launcherprotocol) || inputParameters.StartsWith(launcherprotocol2))
                     {
-                        inputParameters = HttpUtility.UrlDecode(inputParameters);
-                        args_launch = HttpUtility.UrlDecode(args_launch);
-
                         int len = inputParameters.Length;
                         int plen = (inputParameters.StartsWith(launcherprotocol2) ? launcherprotocol2 : launcherprotocol).Length;
                         if (len > plen)
@@ -111,8 +108,8 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                             // Needs to be RemoteFile, and either Name or URI
                             // name - decode as it's a file name
                             // URI - decode as it's arbitrary URI      
-                            key = pair[0];
-                            value = pair[1];
+                            key = HttpUtility.UrlDecode(pair[0]);
+                            value = i > 1 ? HttpUtility.UrlDecode(pair[1]) : string.Empty;
 
                             switch (key.ToLower())
                             {
@@ -124,11 +121,11 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                                     continue;
 
                                 case "remotefile":
-                                    remoteFileURL = HttpUtility.UrlDecode(value);
+                                    remoteFileURL = value;
                                     continue;
 
                                 case "filetitle":
-                                    fileTitle = HttpUtility.UrlDecode(value);
+                                    fileTitle = value;
                                     continue;
 
                                 case "lc":
@@ -151,7 +148,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
 
                                     try
                                     {
-                                        Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath).SetValue("UserOptin", UserOptin.ToString());
+                                        using (RegistryKey settings = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath)) settings.SetValue("UserOptin", UserOptin.ToString());
                                     }
                                     catch (Exception ex)
                                     {
@@ -169,7 +166,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                                 case "p":
                                     try
                                     {
-                                        var nameURI = HttpUtility.UrlDecode(value).Split(PipeSinglebyChar, 2);
+                                        var nameURI = value.Split(PipeSinglebyChar, 2);
                                         var name = nameURI[0];
                                         var uri = nameURI[1];
 
@@ -215,7 +212,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                         {
                             foreach (var remoteFile in RemoteFiles)
                             {
-                                if (!remoteFile.RemoteFileURL.ToLower().StartsWith("http://"))
+                                if (!remoteFile.RemoteFileURL.ToLower().StartsWith("http://") && !remoteFile.RemoteFileURL.ToLower().StartsWith("https://"))
                                 {
                                     if (!string.IsNullOrEmpty(Host))
                                     {

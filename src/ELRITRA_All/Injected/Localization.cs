@@ -23,7 +23,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             Language = lang.ToLower();
             Country = country.ToLower();
             Regex TextStandard = new Regex(@"^[a-zA-Z]{2}$");
-            if (!TextStandard.IsMatch(Language) || !TextStandard.IsMatch(Country))
+            if (!TextStandard.IsMatch(Language) || (Country != string.Empty && !TextStandard.IsMatch(Country)))
             {
                 Language = "en";
                 Country = "us";
