@@ -3,8 +3,9 @@
 
 ELRITRA reaches it through http_proxy: it answers CONNECT, speaks TLS with a certificate for the
 requested host signed by the stub CA, and serves files from a folder: HEAD with Content-Length, GET
-(slowly under /slow/, so that a download can be cancelled), 404 otherwise. Every request line goes to
-the log, so download tracking (status=) and usage reports can be read there.
+(slowly under /slow/, so that a download can be cancelled; under /chunked/ in chunks with no length, as
+servers that stream send), 404 otherwise. Every request line goes to the log, so download tracking
+(status=) and usage reports can be read there.
 Hosts starting with "foreign." get a certificate that doesn't name the vendor, "untrusted." a self-signed one.
 
 usage: server.py PORT FILES_DIR CERT_DIR LOG_FILE
@@ -56,18 +57,23 @@ def serve(conn, host):
         slow = path.startswith("/slow/")
         if slow:
             path = path[len("/slow"):]
+        chunked = path.startswith("/chunked/")
+        if chunked:
+            path = path[len("/chunked"):]
         file = os.path.normpath(os.path.join(files, path.lstrip("/")))
         if method not in ("GET", "HEAD") or not file.startswith(files + os.sep) or not os.path.isfile(file):
             conn.sendall(b"HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n")
             continue
-        conn.sendall(b"HTTP/1.1 200 OK\r\nContent-Type: application/octet-stream\r\nContent-Length: %d\r\n\r\n"
-                     % os.path.getsize(file))
+        length = b"Transfer-Encoding: chunked" if chunked else b"Content-Length: %d" % os.path.getsize(file)
+        conn.sendall(b"HTTP/1.1 200 OK\r\nContent-Type: application/octet-stream\r\n%s\r\n\r\n" % length)
         if method == "GET":
             with open(file, "rb") as content:
                 for block in iter(lambda: content.read(16384 if slow else 65536), b""):
-                    conn.sendall(block)
+                    conn.sendall(b"%x\r\n%s\r\n" % (len(block), block) if chunked else block)
                     if slow:
                         time.sleep(0.5)
+            if chunked:
+                conn.sendall(b"0\r\n\r\n")
 
 
 def handle(client):

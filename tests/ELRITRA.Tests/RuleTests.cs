@@ -93,7 +93,7 @@ namespace ELRITRA.Tests
             Assert.True(App.HasRunOnce());
         }
 
-        static WebDownloaderInstaller Download(string url)
+        static WebDownloaderInstaller Download(string url, bool serverValid = false)
         {
             App.Reset();
             Directory.CreateDirectory(CommonUtils.DownloadsFolder);
@@ -103,6 +103,7 @@ namespace ELRITRA.Tests
                 FileTitle = "Test",
                 IsInstaller = url.EndsWith(".exe"),
                 LocalfilePath = CommonUtils.DownloadsFolder + "\\" + Path.GetFileName(url),
+                IsServerValid = serverValid,
             };
             using (var done = new ManualResetEventSlim())
             {
@@ -123,6 +124,16 @@ namespace ELRITRA.Tests
             var downloader = Download(url);
             Assert.Equal(Status.Failed, downloader.DownloadStatus);
             Assert.StartsWith(errorCode, downloader.ErrorCode);
+        }
+
+        [Fact]
+        public void File_WhoseServerGivesNoLength_IsOfUnknownSize_AndDownloads()
+        {
+            const string url = "https://ftp.vendor.example/chunked/pub/notes.txt";
+            Assert.True(new WebDownloaderInstaller { RemoteFileUrl = url }.CheckDiskSpace(out ulong size));
+            Assert.Equal(0UL, size);
+            var downloader = Download(url, serverValid: true);
+            Assert.Equal(Status.Downloaded, downloader.DownloadStatus);
         }
 
         [Theory]

@@ -208,7 +208,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
         public void DownloadFileSync()
         {
             DownloadFileAsync();
-            while (DownloadStatus < DownloadStatusType.Cancelled)
+            while (DownloadStatus < DownloadStatusType.Cancelled && DownloadStatus != DownloadStatusType.NoEnoughDiskSpace)
                 if (!CommonUtils.YieldedDelay(100, AbortAction)) break;
         }
 
@@ -606,7 +606,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
             {
                 if (size > 0)
                 {
-                    if (DownloadSize == 0 && size != (uint)BG_SIZE_UNKNOWN)
+                    if (DownloadSize == 0 && size != (ulong)BG_SIZE_UNKNOWN)
                     {
                         DownloadSize = size;
                         DownloadSizeAdvisory = size;
@@ -963,7 +963,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                         // As such, this response is not actually capable of retrieving a CONTENT-Length
                         // with the .GetResponseHeader(). Instead it has to be retrieved directly from
                         // HttpWebResponse.ContentLength
-                        size = (ulong)httpResonse.ContentLength;
+                        size = httpResonse.ContentLength > 0 ? (ulong)httpResonse.ContentLength : 0;  // -1: length not given
                         httpResonse.Close();
                     }
                     catch (WebException ex)
