@@ -62,11 +62,11 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             if (pid == 0)
             {
                 // Load = Touch
-                Registry.Users.OpenSubKey(UserSettingsKeyPath);
+                Registry.Users.OpenSubKey(UserSettingsKeyPath)?.Close();
 
                 // Session ID
                 SessionID = Guid.NewGuid().ToString();
-                Registry.Users.CreateSubKey(UserSettingsKeyPath).SetValue("SessionID", SessionID);
+                using (RegistryKey settings = Registry.Users.CreateSubKey(UserSettingsKeyPath)) settings.SetValue("SessionID", SessionID);
             }
 
             // Determine AppData & Downloads folder
@@ -80,6 +80,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                 {
                     appDataFolderReg = (string)userRegistry.GetValue("Local AppData", appDataFolderReg);
                     downloadsFolderReg = (string)userRegistry.GetValue("{374DE290-123F-4565-9164-39C4925E467B}", (string)userRegistry.GetValue("Personal", downloadsFolderReg));
+                    userRegistry.Close();
                 }
             }
             catch
@@ -206,6 +207,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                     ObjectQuery partitions = new ObjectQuery("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + physicalDisc + "'} where AssocClass = Win32_LogicalDiskToPartition");
 
                     searcher.Query = partitions;
+                    full?.Dispose();
                     full = searcher.Get();
 
                     foreach (ManagementObject full1 in full)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Pipes;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
@@ -589,6 +590,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                                 }
                                 var key = Registry.CurrentUser.CreateSubKey(runOnceKey);
                                 if (key != null) key.SetValue(Application.ProductName, "\"" + Application.ExecutablePath + "\" /Restart");
+                                key?.Close();
                             }
                             catch (Exception ex)
                             {
@@ -681,7 +683,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                         {
                             DebugLog.LogDebugMessage("Full xml: " + elritraDataXmlDoc.OuterXml, DebugLog.IndentType.None);
                         }
-                        XmlNode elritraFileNode = elritraDataXmlDoc.DocumentElement.SelectSingleNode("ELRITRAFiles/ELRITRAFile[DownloadUrl='" + remoteFile.RemoteFileURL + "']");
+                        XmlNode elritraFileNode = elritraDataXmlDoc.DocumentElement.SelectNodes("ELRITRAFiles/ELRITRAFile/DownloadUrl").Cast<XmlNode>().FirstOrDefault(url => url.InnerText.ToLower() == remoteFile.RemoteFileURL.ToLower())?.ParentNode;
                         if (elritraFileNode != null)
                         {
                             if (DebugLog.IsDebug)
@@ -1014,7 +1016,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                     DateTime time = DateTime.Now;
                     //Output Universal Coordinated time (UTC)
                     time = time.ToUniversalTime();
-                    XmlUtils.AddXmlNode(ref elritraDataXmlDoc, nodeName, time.ToString("MM/dd/yyyy hh:mm:ss UTC"), node);
+                    XmlUtils.AddXmlNode(ref elritraDataXmlDoc, nodeName, time.ToString("MM/dd/yyyy HH:mm:ss UTC"), node);
                     XmlUtils.AddXmlNode(ref elritraDataXmlDoc, "Language", parser.LC, node);
                     XmlUtils.AddXmlNode(ref elritraDataXmlDoc, "Country", parser.CC, node);
                     XmlUtils.AddXmlNode(ref elritraDataXmlDoc, "FeedbackResponse", string.Empty, node);
@@ -1027,7 +1029,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                     {
                         DebugLog.LogDebugMessage("Checking if passed url already exists in metadata file", DebugLog.IndentType.None);
                     }
-                    XmlNode elritraFileNode = elritraFilesNode.SelectSingleNode("ELRITRAFile/DownloadUrl[translate(., 'ABCDEFGHIJKLMNOPQRSTUVWXYZ', 'abcdefghijklmnopqrstuvwxyz') = '" + remoteFile.RemoteFileURL + "']");
+                    XmlNode elritraFileNode = elritraFilesNode.SelectNodes("ELRITRAFile/DownloadUrl").Cast<XmlNode>().FirstOrDefault(url => url.InnerText.ToLower() == remoteFile.RemoteFileURL.ToLower());
                     if (elritraFileNode == null)
                     {
                         if (DebugLog.IsDebug)
@@ -1458,6 +1460,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                     {
                         var key = Registry.CurrentUser.OpenSubKey(runOnceKey, true);
                         if(key != null && !ReportSent) key.DeleteValue(Application.ProductName, false); // only the session's own window
+                        key?.Close();
                     }
                     catch
                     {
@@ -1606,6 +1609,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             {
                 RegistryKey ELRITRAKey = Registry.Users.OpenSubKey(CommonUtils.UserSettingsKeyPath, true);
                 ELRITRAKey.DeleteValue("SessionID", false);
+                ELRITRAKey.Close();
             }
             catch
             {

@@ -188,7 +188,8 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                 SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             try
             {
-                TransferType = Convert.ToInt16(Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath).GetValue("TransferType", TransferType.ToString()));
+                using (RegistryKey settings = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath))
+                    TransferType = Convert.ToInt16(settings.GetValue("TransferType", TransferType.ToString()));
                 if (TransferType != 0 && TransferType != 1)
                     TransferType = 0;
             }
@@ -343,7 +344,8 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                             BG_JOB_PRIORITY job_priority = (BG_JOB_PRIORITY)this.BITSPriority;
                             try
                             {
-                                job_priority = (BG_JOB_PRIORITY)Convert.ToInt16(Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath).GetValue("BITSPriority", Convert.ToInt16(job_priority).ToString()));
+                                using (RegistryKey settings = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath))
+                                    job_priority = (BG_JOB_PRIORITY)Convert.ToInt16(settings.GetValue("BITSPriority", Convert.ToInt16(job_priority).ToString()));
                             }
                             catch { }
                             if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Using BG_JOB_PRIORITY = " + job_priority.ToString());
@@ -437,7 +439,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                             ErrorText = "Exception getting exit code of first child: " + sex.Message;
                             if (DebugLog.IsDebug) DebugLog.LogDebugMessage(ErrorText);
                         }
-                        if (DebugLog.IsDebug) DebugLog.LogDebugMessage("SubExitCode=" + SubExitCode.ToString());
+                        if (DebugLog.IsDebug) DebugLog.LogDebugMessage("SubExitCode=" + SubExitCode);
                     }
                     if (!CommonUtils.YieldedDelay(500, AbortAction))
 						break;
@@ -1108,6 +1110,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                         case BG_JOB_STATE.BG_JOB_STATE_TRANSFERRED:
                             try
                             {
+                                downloadJob.GetProgress(out downloadProgress);
                                 SetDownloadProgress(downloadProgress.BytesTotal, downloadProgress.BytesTotal, true);
                                 downloadJob.Complete();
                                 DownloadStatus = DownloadStatusType.Downloaded;

@@ -197,7 +197,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
 
                 if (!Downloader.IsInstaller)
                 {
-                    string[] AllowedExts = { "dmg", "zip", "hqx", "sit", "gz", "tgz", "rpm", "tar", "iso", "z", "pdf", "fmw", "depot", "001", "002", "003", "004", "005", "txt", "006", "htm", "swf", "007", "bin", "cab", "0008", "0009", "rfu", "msi", "sea", "rar", "dll", "img", "cpt", "html", "ltr", "3mf", "pkg", "z01", "z02", "efi", "lod", "shar", "cva", "doc", "reg", "upg", "ds", "ful", "fw", "hpvc", "msu", "oml", "sd", "xlsx", "z03", "brn", "deb", "dld", "fup", "hdr", "lzh", "md5", "nas", "run", "sitx", "tz", "upd", "vidyo", "vxd", "xml" };
+                    string[] AllowedExts = { "dmg", "zip", "hqx", "sit", "gz", "tgz", "rpm", "tar", "iso", "z", "pdf", "fmw", "depot", "001", "002", "003", "004", "005", "txt", "006", "htm", "swf", "007", "bin", "cab", "008", "009", "rfu", "msi", "sea", "rar", "dll", "img", "cpt", "html", "ltr", "3mf", "pkg", "z01", "z02", "efi", "lod", "shar", "cva", "doc", "reg", "upg", "ds", "ful", "fw", "hpvc", "msu", "oml", "sd", "xlsx", "z03", "brn", "deb", "dld", "fup", "hdr", "lzh", "md5", "nas", "run", "sitx", "tz", "upd", "vidyo", "vxd", "xml" };
                     bool extnFound = false;
                     foreach (string item in AllowedExts)
                     {
