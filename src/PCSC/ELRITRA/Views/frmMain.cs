@@ -588,9 +588,8 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                                 {
                                     DebugLog.LogDebugMessage("Setting up fail safe app execution point at startup for current user", DebugLog.IndentType.None);
                                 }
-                                var key = Registry.CurrentUser.CreateSubKey(runOnceKey);
-                                if (key != null) key.SetValue(Application.ProductName, "\"" + Application.ExecutablePath + "\" /Restart");
-                                key?.Close();
+                                using (var key = Registry.CurrentUser.CreateSubKey(runOnceKey))
+                                    if (key != null) key.SetValue(Application.ProductName, "\"" + Application.ExecutablePath + "\" /Restart");
                             }
                             catch (Exception ex)
                             {
@@ -1458,9 +1457,8 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                 {
                     try
                     {
-                        var key = Registry.CurrentUser.OpenSubKey(runOnceKey, true);
-                        if(key != null && !ReportSent) key.DeleteValue(Application.ProductName, false); // only the session's own window
-                        key?.Close();
+                        using (var key = Registry.CurrentUser.OpenSubKey(runOnceKey, true))
+                            if(key != null && !ReportSent) key.DeleteValue(Application.ProductName, false); // only the session's own window
                     }
                     catch
                     {
@@ -1607,9 +1605,8 @@ namespace SolutionsFrameworkService.ELRITRA.Views
 
             try
             {
-                RegistryKey ELRITRAKey = Registry.Users.OpenSubKey(CommonUtils.UserSettingsKeyPath, true);
-                ELRITRAKey.DeleteValue("SessionID", false);
-                ELRITRAKey.Close();
+                using (RegistryKey ELRITRAKey = Registry.Users.OpenSubKey(CommonUtils.UserSettingsKeyPath, true))
+                    ELRITRAKey.DeleteValue("SessionID", false);
             }
             catch
             {
