@@ -57,9 +57,9 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
 
         public void ParseCommandLine(string[] args)
         {
-            char[] ampSinglebyChar = { '&' };
-            char[] EqualSinglebyChar = { '=' };
-            char[] PipeSinglebyChar = { '|' };
+            char[] ampSeparator = { '&' };
+            char[] equalSeparator = { '=' };
+            char[] pipeSeparator = { '|' };
 
             String key = String.Empty;
             String value = String.Empty;
@@ -98,11 +98,9 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                             }
                         }
 
-                        foreach (string param in protocolURI.Split(ampSinglebyChar))
+                        foreach (string param in protocolURI.Split(ampSeparator))
                         {
-#pragma warning disable CA2248
-                            string[] pair = param.Split(EqualSinglebyChar, 2);
-#pragma warning restore CA2248
+                            string[] pair = param.Split(equalSeparator, 2);
                             int i = pair.Length;
 
                             // Needs to be RemoteFile, and either Name or URI
@@ -166,15 +164,15 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                                 case "p":
                                     try
                                     {
-                                        var nameURI = value.Split(PipeSinglebyChar, 2);
-                                        var name = nameURI[0];
-                                        var uri = nameURI[1];
+                                        var urlTitle = value.Split(pipeSeparator, 2);
+                                        var url = urlTitle[0];
+                                        var title = urlTitle[1];
 
                                         if (RemoteFiles == null)
                                         {
                                             RemoteFiles = new List<RemoteFile>();
                                         }
-                                        RemoteFiles.Add(new RemoteFile(name, uri));
+                                        RemoteFiles.Add(new RemoteFile(url, title));
                                     }
                                     catch (Exception ex)
                                     {
