@@ -157,7 +157,6 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             {
                 return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
             }
-            return false;
         }
 
         public static bool CheckForInternetWithWait(int timeout)
@@ -192,29 +191,29 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             ManagementObjectCollection moc = null;
 
             ManagementObjectSearcher searcher = null;
-            ManagementObjectCollection full = null;
+            ManagementObjectCollection logicalDisks = null;
             try
             {
                 discs = new ManagementClass("Win32_DiskPartition");
                 moc = discs.GetInstances();
                 searcher = new ManagementObjectSearcher();
-                string physicalDisc = "";
-                string n = Environment.GetEnvironmentVariable("windir").Substring(0, 1);
+                string partitionId = "";
+                string systemDrive = Environment.GetEnvironmentVariable("windir").Substring(0, 1);
 
-                foreach (ManagementObject laptop in moc)
+                foreach (ManagementObject partition in moc)
                 {
-                    physicalDisc = Convert.ToString(laptop["Name"]);
-                    ObjectQuery partitions = new ObjectQuery("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + physicalDisc + "'} where AssocClass = Win32_LogicalDiskToPartition");
+                    partitionId = Convert.ToString(partition["Name"]);
+                    ObjectQuery logicalDisksQuery = new ObjectQuery("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partitionId + "'} where AssocClass = Win32_LogicalDiskToPartition");
 
-                    searcher.Query = partitions;
-                    full?.Dispose();
-                    full = searcher.Get();
+                    searcher.Query = logicalDisksQuery;
+                    logicalDisks?.Dispose();
+                    logicalDisks = searcher.Get();
 
-                    foreach (ManagementObject full1 in full)
+                    foreach (ManagementObject logicalDisk in logicalDisks)
                     {
-                        if (full1["DeviceID"].ToString().Contains(n))
+                        if (logicalDisk["DeviceID"].ToString().Contains(systemDrive))
                         {
-                            if (double.Parse(full1["FreeSpace"].ToString()) > size * 2)
+                            if (double.Parse(logicalDisk["FreeSpace"].ToString()) > size * 2)
                             {
                                 return true;
                             }
@@ -232,9 +231,9 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             finally
             {
                 searcher?.Dispose();
-                if (full != null)
+                if (logicalDisks != null)
                 {
-                    full.Dispose();
+                    logicalDisks.Dispose();
                 }
                 discs?.Dispose();
                 moc?.Dispose();
