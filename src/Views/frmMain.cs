@@ -70,8 +70,6 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             bool isPreviousInstaceRunning = IsPreviousInstanceRunning();
             bool showForm = false;
 
-            Stream dataStream = Properties.Resources.ResourceManager.GetStream("ELRITRA_Trans.xml");
-
             DebugLog.Init("ELRITRA", false, isPreviousInstaceRunning);
             if (DebugLog.IsDebug)
             {
@@ -482,13 +480,13 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                 }
                 XmlUtils.LoadOrSaveXMLDoc(ref elritraDataXmlDoc, CommonUtils.ELRITRADataXmlFile);
                 XmlNode elritraFileNode = elritraDataXmlDoc.DocumentElement.SelectSingleNode("ELRITRAFiles/ELRITRAFile");
-                string tmpFilter = elritraFileNode.SelectSingleNode("FileTitle").InnerText;
-                if (tmpFilter == string.Empty)
+                string firstFileTitle = elritraFileNode.SelectSingleNode("FileTitle").InnerText;
+                if (firstFileTitle == string.Empty)
                 {
                     string tmpUrl = elritraFileNode.SelectSingleNode("DownloadUrl").InnerText;
-                    tmpFilter = tmpUrl.Substring(tmpUrl.LastIndexOf("/") + 1);
+                    firstFileTitle = tmpUrl.Substring(tmpUrl.LastIndexOf("/") + 1);
                 }
-                if (tmpFilter == string.Empty)
+                if (firstFileTitle == string.Empty)
                 {
                     //getting blank node as an artifact, no valid download requests found in xml
                     if (DebugLog.IsDebug)
@@ -500,7 +498,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                 {
                     if (DebugLog.IsDebug)
                     {
-                        DebugLog.LogDebugMessage("First valid file to download: " + tmpFilter, DebugLog.IndentType.None);
+                        DebugLog.LogDebugMessage("First valid file to download: " + firstFileTitle, DebugLog.IndentType.None);
                     }
 
                     if (!Localization.Initialized)
@@ -570,12 +568,12 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                             if (DebugLog.IsDebug)
                             {
                                 DebugLog.LogDebugMessage("btnInstall.Size: " + btnAction.Size.Width.ToString() + "; " + btnAction.Size.Height.ToString(), DebugLog.IndentType.None);
-                            };
+                            }
                             lnkDownloads.Text = Localization.Instance.GetTranslationFromKey("Link_DownloadsFolder");
                             lnkFeedback.Text = Localization.Instance.GetTranslationFromKey("Link_ProvideFeedback");
                             mnuExit.Text = Localization.Instance.GetTranslationFromKey("SysTrayMenu_Exit");
                             mnuOpen.Text = Localization.Instance.GetTranslationFromKey("SysTrayMenu_Open");
-                            lblStatus.Text = Localization.Instance.GetTranslationFromKey("ProgressStatus_Initializing") + " " + tmpFilter;
+                            lblStatus.Text = Localization.Instance.GetTranslationFromKey("ProgressStatus_Initializing") + " " + firstFileTitle;
                             lblOverallStatus.Text = Localization.Instance.GetTranslationFromKey("App_Header_SwDownloading_one");
                             btnClose.Text = Localization.Instance.GetTranslationFromKey("Link_CloseWindow");
                             btnClose.Click += btnClose_Click;
@@ -756,7 +754,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
 
                 if ((downloadVMList != null) && (downloadVMList.Count > 0))
                 {
-                    try { SendMessage(flpDownloads.Handle, 277, (int)7, 0); } catch (DllNotFoundException) { }
+                    try { SendMessage(flpDownloads.Handle, 277, 7, 0); } catch (DllNotFoundException) { }
                     foreach (WebDownloaderVM downloaderVM in downloadVMList)
                     {
                         downloaderVM.ProgressBarStatus.Invalidate();
@@ -1082,7 +1080,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
             {
                 DebugLog.LogDebugMessage("Attempting to check existing mutex for " + mutexName, DebugLog.IndentType.None);
             }
-            bool foundMutex = false;
+            bool createdNew = false;
             try
             {
                 singleInstanceMutex = Mutex.OpenExisting(mutexName);
@@ -1097,7 +1095,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                 {
                     DebugLog.LogDebugMessage("no existing mutex found, creating a new one", DebugLog.IndentType.None);
                 }
-                singleInstanceMutex = new Mutex(true, mutexName, out foundMutex);
+                singleInstanceMutex = new Mutex(true, mutexName, out createdNew);
             }
             //if more than one instance of the app is running, exit
             if (count == 1)
@@ -1981,7 +1979,7 @@ namespace SolutionsFrameworkService.ELRITRA.Views
                 }
             }
             UpdateXmlDataProperties("FeedbackResponse", FeedbackResponse.ToString());
-            UpdateXmlDataProperties("FeedbackComment", FeedbackComment.ToString());
+            UpdateXmlDataProperties("FeedbackComment", FeedbackComment);
         }
 
         private void lnkFeedback_Click(object sender, EventArgs e)
