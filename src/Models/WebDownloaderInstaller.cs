@@ -401,7 +401,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
             {
                 if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Installer process is running, spawning thread to wait");
                 ThreadStart installWaitThread = new ThreadStart(WaitForInstallerToComplete);
-                Thread installWaitThreadWorker = new Thread((ThreadStart)installWaitThread);
+                Thread installWaitThreadWorker = new Thread(installWaitThread);
                 installWaitThreadWorker.Start();
             }
         }
@@ -425,7 +425,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                     {
                         List<Process> children = ProcessAPI.GetChildren(InstallerProcess);
                         if (children.Count == 0) children = null;
-                        else firstChildProc = (Process)children[0];
+                        else firstChildProc = children[0];
                     }
                     if (firstChildProc != null && firstChildProc.HasExited && !exitCodeDone)
                     {
@@ -1038,8 +1038,8 @@ namespace SolutionsFrameworkService.ELRITRA.Models
         {
             if (Regex.IsMatch(Path.GetFileName(remoteURL), @"^sp\d+.exe$", RegexOptions.IgnoreCase))
             {
-                System.Diagnostics.FileVersionInfo remoteAsmInfo = FileVersionInfo.GetVersionInfo(localFilePath);
-                if (remoteAsmInfo.FileMajorPart != 0)
+                System.Diagnostics.FileVersionInfo localFileVersion = FileVersionInfo.GetVersionInfo(localFilePath);
+                if (localFileVersion.FileMajorPart != 0)
                 { // A package whose file major version part is not 0 is discarded
 
                     return false;
