@@ -99,7 +99,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
                 {
                     Downloader.DownloadStatus = (WebDownloaderInstaller.DownloadStatusType)tempDownloadStatus;
                 }
-                WasDownloading = ((int)Downloader.DownloadStatus <= (int)WebDownloaderInstaller.DownloadStatusType.Downloading);
+                WasDownloading = (Downloader.DownloadStatus <= WebDownloaderInstaller.DownloadStatusType.Downloading);
             }
 
             XmlNode downloadProgress = elritraFileNode.SelectSingleNode("DownloadProgress");
@@ -155,7 +155,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
                 if (tempInstallStatus <= (int)Enum.GetValues(typeof(WebDownloaderInstaller.InstallStatusType)).Cast<WebDownloaderInstaller.InstallStatusType>().Max<WebDownloaderInstaller.InstallStatusType>())
                 {
                     Downloader.InstallStatus = (WebDownloaderInstaller.InstallStatusType)tempInstallStatus;
-                    IsInstallationCompleted = (int)Downloader.InstallStatus > 1;
+                    IsInstallationCompleted = Downloader.InstallStatus > WebDownloaderInstaller.InstallStatusType.Installing;
                 }
             }
 
@@ -250,7 +250,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
             }
             else
             {
-                if ((int)Downloader.InstallStatus >= (int)WebDownloaderInstaller.InstallStatusType.Installing)
+                if (Downloader.InstallStatus >= WebDownloaderInstaller.InstallStatusType.Installing)
                 {
                     if (Downloader.InstallStatus == WebDownloaderInstaller.InstallStatusType.Installing)
                     {
@@ -267,7 +267,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
                         UpdateUI(false, false, false, false);
                     }
                 }
-                else if ((int)Downloader.DownloadStatus <= (int)WebDownloaderInstaller.DownloadStatusType.Downloading)
+                else if (Downloader.DownloadStatus <= WebDownloaderInstaller.DownloadStatusType.Downloading)
                 {
                     downloadAllowed = true;
                 }
@@ -413,7 +413,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
 
         private void Downloader_OnDownloadProgress(object sender, WebDownloaderInstaller.DownloadProgress e)
         {
-            SetProgress(e.BytesReceived, Convert.ToInt32(e.ProgressPercentage));
+            SetProgress(e.BytesReceived, e.ProgressPercentage);
         }
 
         private void Downloader_OnDownloadEvent(object sender, EventArgs e)
@@ -532,7 +532,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
                 if (sendEvents)
                 {
                     DebugLog.LogDebugMessage("UpdateUI-sendEvents: " + Downloader.DownloadStatus.ToString());
-                    if ((int)Downloader.DownloadStatus > (int)WebDownloaderInstaller.DownloadStatusType.Downloading &&
+                    if (Downloader.DownloadStatus > WebDownloaderInstaller.DownloadStatusType.Downloading &&
                          OnDownloadComplete != null)
                     {
                         OnDownloadComplete(this);
@@ -591,7 +591,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
 
                 if (sendEvents)
                 {
-                    if ((int)Downloader.InstallStatus > (int)WebDownloaderInstaller.InstallStatusType.Installing)
+                    if (Downloader.InstallStatus > WebDownloaderInstaller.InstallStatusType.Installing)
                     {
                         IsInstallationCompleted = true;
                         if (OnInstallComplete != null)
@@ -612,13 +612,13 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
             }
         }
 
-        private void SetOverallStatus(string p)
+        private void SetOverallStatus(string text)
         {
             try
             {
                 OverallStatus.Invoke(new Action(() =>
                 {
-                    OverallStatus.Text = p;
+                    OverallStatus.Text = text;
                 }));
 
             }
@@ -757,11 +757,11 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
                     XmlUtils.AddOrUpdateXmlNode(ref xmlDoc, "InstallStart", Downloader.InstallStart.ToString("MM/dd/yyyy HH:mm:ss"), entry);
                     if (Downloader.MainExitCode != null)
                     {
-                        XmlUtils.AddOrUpdateXmlNode(ref xmlDoc, "MainExitCode", Downloader.MainExitCode.ToString(), entry);
+                        XmlUtils.AddOrUpdateXmlNode(ref xmlDoc, "MainExitCode", Downloader.MainExitCode, entry);
                     }
                     if (Downloader.SubExitCode != null)
                     {
-                        XmlUtils.AddOrUpdateXmlNode(ref xmlDoc, "SubExitCode", Downloader.SubExitCode.ToString(), entry);
+                        XmlUtils.AddOrUpdateXmlNode(ref xmlDoc, "SubExitCode", Downloader.SubExitCode, entry);
                     }
                 }
                 XmlUtils.LoadOrSaveXMLDoc(ref xmlDoc, CommonUtils.ELRITRADataXmlFile);
@@ -781,22 +781,20 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
 
             try
             {
-                string supportSoftwareHistoryFile = CommonUtils.AppDataFolder + "\\" + "ELRITRAHistory.xml";
-
                 XmlDocument xmlDoc = null;
-                if (File.Exists(supportSoftwareHistoryFile))
+                if (File.Exists(CommonUtils.HistoryXmlFile))
                 {
-                    XmlUtils.LoadOrSaveXMLDoc(ref xmlDoc, supportSoftwareHistoryFile);
+                    XmlUtils.LoadOrSaveXMLDoc(ref xmlDoc, CommonUtils.HistoryXmlFile);
                     string remoteUrlLower = RemoteFileUrl.ToLower();
-                    foreach (XmlNode elritraFile1 in xmlDoc.DocumentElement.SelectNodes("//ELRITRAFile"))
+                    foreach (XmlNode elritraFile in xmlDoc.DocumentElement.SelectNodes("//ELRITRAFile"))
                     {
-                        XmlNode urlNode = elritraFile1.SelectSingleNode("DownloadUrl");
+                        XmlNode urlNode = elritraFile.SelectSingleNode("DownloadUrl");
                         if (urlNode == null || urlNode.InnerText.ToLower() != remoteUrlLower)
                         {
                             continue;
                         }
 
-                        XmlNode downloadSizeNode = elritraFile1.SelectSingleNode("DownloadSize");
+                        XmlNode downloadSizeNode = elritraFile.SelectSingleNode("DownloadSize");
                         if (downloadSizeNode != null)
                         {
                             ulong.TryParse(downloadSizeNode.InnerText, out downloadSize);
@@ -810,7 +808,7 @@ namespace SolutionsFrameworkService.ELRITRA.ViewModels
                 else
                 {
                     if (DebugLog.IsDebug)
-                        DebugLog.LogDebugMessage("File not found: " + supportSoftwareHistoryFile);
+                        DebugLog.LogDebugMessage("File not found: " + CommonUtils.HistoryXmlFile);
                 }
 
             }
